@@ -23,7 +23,7 @@ namespace ConfigSetting.Tests
             foreach (String path in new[] { Folders, Ce, Wow })
             {
                 String missing = FirstMissing(path);
-                if (missing != null && !created.Contains(missing))
+                if (missing != null)
                 {
                     created.Add(missing);
                 }
