@@ -66,6 +66,7 @@ namespace ConfigSetting
             path2 = path + @"Class Library\Win32";
             // A null name writes the key's default value, which holds the folder path.
             subKey.SetValue(null, path2);
+            subKey.Close();
             path2 = path + @"Class Library\WinCE";
 
             // The subkey is created only under an existing Compact Framework key.
@@ -77,6 +78,8 @@ namespace ConfigSetting
                     key3 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library");
                 }
                 key3.SetValue(null, path2);
+                key3.Close();
+                key2.Close();
 
             }
             else
@@ -93,6 +96,8 @@ namespace ConfigSetting
                         key3 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library");
                     }
                     key3.SetValue(null, path2);
+                    key3.Close();
+                    key2.Close();
                 }
             }
         }
@@ -101,7 +106,7 @@ namespace ConfigSetting
         {
             base.Uninstall(savedState);
 
-            RegistryKey subKey;
+            RegistryKey subKey, key;
 
             // Each location has its own try so that a missing parent key, where OpenSubKey returns
             // null, does not stop removal from the other locations.
@@ -109,10 +114,13 @@ namespace ConfigSetting
             {
                 subKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 // DeleteSubKey throws when the subkey is missing, so it is checked first.
-                if (subKey.OpenSubKey("AdamApax.NET Class Library") != null)
+                key = subKey.OpenSubKey("AdamApax.NET Class Library");
+                if (key != null)
                 {
+                    key.Close();
                     subKey.DeleteSubKey("AdamApax.NET Class Library");
                 }
+                subKey.Close();
             }
             catch
             {
@@ -121,10 +129,13 @@ namespace ConfigSetting
             try
             {
                 subKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (subKey.OpenSubKey("AdamApax.NET Class Library") != null)
+                key = subKey.OpenSubKey("AdamApax.NET Class Library");
+                if (key != null)
                 {
+                    key.Close();
                     subKey.DeleteSubKey("AdamApax.NET Class Library");
                 }
+                subKey.Close();
             }
             catch
             {
@@ -134,10 +145,13 @@ namespace ConfigSetting
             {
                 // Both registry views are cleaned, whichever one Install wrote to.
                 subKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (subKey.OpenSubKey("AdamApax.NET Class Library") != null)
+                key = subKey.OpenSubKey("AdamApax.NET Class Library");
+                if (key != null)
                 {
+                    key.Close();
                     subKey.DeleteSubKey("AdamApax.NET Class Library");
                 }
+                subKey.Close();
             }
             catch
             {
