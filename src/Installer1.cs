@@ -50,12 +50,12 @@ namespace ConfigSetting
             base.Install(stateSaver);
 
             String path = String.Empty;
-            String path2 = String.Empty;
+            String folder = String.Empty;
             // Opened for writing because its default value is set below; it is created if absent.
             RegistryKey subKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders\AdamApax.NET Class Library", RegistryKeyPermissionCheck.ReadWriteSubTree);
             // The Compact Framework key is not created here; its presence decides whether a WinCE
             // folder is recorded at all.
-            RegistryKey key3, key2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey winCEKey, foldersExKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx", RegistryKeyPermissionCheck.ReadWriteSubTree);
             if (subKey == null)
             {
                 subKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders\AdamApax.NET Class Library");
@@ -63,41 +63,41 @@ namespace ConfigSetting
             // No separator is added, so targetdir must end in a backslash: "C:\App\" gives
             // "C:\App\Class Library\Win32".
             path = Context.Parameters["targetdir"];
-            path2 = path + @"Class Library\Win32";
+            folder = path + @"Class Library\Win32";
             // A null name writes the key's default value, which holds the folder path.
-            subKey.SetValue(null, path2);
+            subKey.SetValue(null, folder);
             subKey.Close();
-            path2 = path + @"Class Library\WinCE";
+            folder = path + @"Class Library\WinCE";
 
             // The subkey is created only under an existing Compact Framework key.
-            if (key2 != null)
+            if (foldersExKey != null)
             {
-                key3 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (key3 == null)
+                winCEKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (winCEKey == null)
                 {
-                    key3 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library");
+                    winCEKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library");
                 }
-                key3.SetValue(null, path2);
-                key3.Close();
-                key2.Close();
+                winCEKey.SetValue(null, folder);
+                winCEKey.Close();
+                foldersExKey.Close();
 
             }
             else
             {
                 // Otherwise the same key is tried in the 32-bit registry view; if neither exists,
                 // no WinCE entry is written.
-                key2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                foldersExKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
-                if (key2 != null)
+                if (foldersExKey != null)
                 {
-                    key3 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    if (key3 == null)
+                    winCEKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    if (winCEKey == null)
                     {
-                        key3 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library");
+                        winCEKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\Microsoft\.NETCompactFramework\v2.0.0.0\WindowsCE\AssemblyFoldersEx\AdamApax.NET Class Library");
                     }
-                    key3.SetValue(null, path2);
-                    key3.Close();
-                    key2.Close();
+                    winCEKey.SetValue(null, folder);
+                    winCEKey.Close();
+                    foldersExKey.Close();
                 }
             }
         }
